@@ -1,0 +1,26 @@
+using CommandLine;
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.Security.AccessControl;
+using System.Security.Principal;
+
+namespace MergeRegisty
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            var opt = new Options();
+            if (!Parser.Default.ParseArguments(args, opt))
+            {
+                Environment.Exit(-1);
+            }
+
+            var src = RegistryHelper.GetRegFromStr(opt.SourceRegistry);
+            var dst = RegistryHelper.GetRegFromStr(opt.DestinationRegistry);
+            src.CopyTo(dst);
+            RegistryHelper.TryToResetSecurity(dst.Name);
+        }
+    }
+}

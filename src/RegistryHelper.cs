@@ -1,0 +1,123 @@
+using Microsoft.Win32;
+using RegFileParser;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.AccessControl;
+using System.Security.Principal;
+
+namespace MergeRegisty
+{
+    public static class RegistryHelper
+    {
+        private const string Wow6432Node = "Wow6432Node";
+
+        private static RegFileObject excludedRegfile = new RegFileObject("excludedOvverideRegs.reg");
+
+        public static RegistryKey GetRegFromStr(string registryKeyText)
+        {
+            if (string.IsNullOrEmpty(registryKeyText))
+                throw new ArgumentException("registryKeyText is null or emtry");
+
+            var splits = registryKeyText.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            RegistryKey src;
+
+            if (splits[0].Equals("HKEY_LOCAL_MACHINE", StringComparison.CurrentCultureIgnoreCase))
+            {
+                src = Registry.LocalMachine;
+            }
+            else if (splits[0].Equals("HKEY_CLASSES_ROOT", StringComparison.CurrentCultureIgnoreCase))
+            {
+                src = Registry.ClassesRoot;
+            }
+            else if (splits[0].Equals("HKEY_CURRENT_USER", StringComparison.CurrentCultureIgnoreCase))
+            {
+                src = Registry.CurrentUser;
+            }
+            else if (splits[0].Equals("HKEY_USERS", StringComparison.CurrentCultureIgnoreCase))
+            {
+                src = Registry.Users;
+            }
+            else if (splits[0].Equals("HKEY_CURRENT_CONFIG", StringComparison.CurrentCultureIgnoreCase))
+            {
+                src = Registry.CurrentConfig;
+            }
+            else
+            {
+                throw new Exception("Unknow key:" + registryKeyText);
+            }
+
+            return RecreateKeyStructure(src, splits);
+        }
+
+        private static RegistryKey RecreateKeyStructure(RegistryKey registryKey, IEnumerable<string> sources)
+        {
+            var result = registryKey;
+            foreach (var source in sources.Skip(1).Where(source => !source.Equals(Wow6432Node, StringComparison.CurrentCultureIgnoreCase)))
+            {
+                if (result != null)
+                    result = result.CreateSubKey(source);
+                else break;
+            }
+
+            return result;
+        }
+
+        #region CPoy
+        public static void CopyTo(this RegistryKey sourceKey, RegistryKey destinationKey)
+        {
+            Console.WriteLine("Copy values:source {0} target {1}", sourceKey, destinationKey);
+            foreach (var name in sourceKey.GetValueNames())
+            {
+                if (!NeedToOverwrite(sourceKey, name))
+                {
+                    Console.WriteLine("Ignore src key: " + sourceKey + ": " + name);
+                    continue;
+                }
+                destinationKey.SetValue(name, sourceKey.GetValue(name), sourceKey.GetValueKind(name));
+                Console.WriteLine("Copy value: " + name);
+            }
+            foreach (var subkeyName in sourceKey.GetSubKeyNames())
+            {
+                using (var sourceSubkey = sourceKey.OpenSubKey(subkeyName, true))
+                {
+                    var destSubkey = destinationKey.CreateSubKey(subkeyName);
+                    sourceSubkey.CopyTo(destSubkey);
+                }
+            }
+        }
+
+        public static bool NeedToOverwrite(RegistryKey sourceKey, string name)
+        {
+            var rawNames = sourceKey.Name.Split('\\');
+            var dstkeyName = sourceKey.Name.Contains(Wow6432Node) ? rawNames[0] + '\\' + rawNames[1] + '\\' + "Dorlebex" : sourceKey.Name.Replace(rawNames[2], "Dorlebex");
+            var result = excludedRegfile.RegValues
+                                        .Where(pair => string.Equals(dstkeyName, pair.Key, StringComparison.CurrentCultureIgnoreCase))
+                                        .Select(pair => pair.Value)
+                                        .Any(reg => reg.ContainsKey(name));
+            return !result;
+        }
+        #endregion
+
+        public static void TryToResetSecurity(string key)
+        {
+            try
+            {
+                var sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                var ntAccount = sid.Translate(typeof(NTAccount)) as NTAccount;
+                using (var regKey = GetRegFromStr(key))
+                {
+                    var stupidAcl = regKey.GetAccessControl();
+                    var s = new RegistryAccessRule(ntAccount.ToString(), RegistryRights.FullControl,
+                        InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
+                    stupidAcl.AddAccessRule(s);
+                    regKey.SetAccessControl(stupidAcl);
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+            }
+        }
+    }
+}
