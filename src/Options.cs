@@ -13,11 +13,5 @@ namespace MergeRegisty
         public string SourceRegistryType { get; set; }
         [Option('b', "dsttype", Required = true, HelpText = "Destination regitry branch.")]
         public string DestinationRegistryType { get; set; }
-        [ParserState]
-        public IParserState LastParserState { get; set; }
-        [HelpOption]
-        public string GetUsage() => HelpText.AutoBuild(this,
-            (HelpText current) => HelpText.DefaultParsingErrorsHandler(this, current));
-
     }
 }

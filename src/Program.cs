@@ -11,8 +11,8 @@ namespace MergeRegisty
     {
         static void Main(string[] args)
         {
-            var opt = new Options();
-            if (!Parser.Default.ParseArguments(args, opt))
+            var opt = (Parser.Default.ParseArguments<Options>(args) as Parsed<Options>)?.Value;
+            if (opt == null)
             {
                 Environment.Exit(-1);
             }
