@@ -95,13 +95,15 @@ namespace MergeRegisty.Tests
         [Fact]
         public void ExcludedValueKeepsTheDestinationData()
         {
-            WriteExclusions(@"[HKEY_CURRENT_USER\Software\Dorlebex\Sub]", "\"Kept\"=\"any\"");
+            WriteExclusions(@"[HKEY_CURRENT_USER\Software\Dorlebex\Sub]", "\"Kept\"=\"any\"", "@=\"any\"");
             using (var source = Registry.CurrentUser.CreateSubKey(@"Software\" + product + @"From\Sub"))
             using (var destination = Registry.CurrentUser.CreateSubKey(@"Software\" + product + @"To\Sub"))
             {
                 source.SetValue("Kept", "new");
+                source.SetValue("", "new");
                 source.SetValue("Copied", "new");
                 destination.SetValue("Kept", "old");
+                destination.SetValue("", "old");
             }
 
             var output = Merge(Source + @"\Sub", Destination + @"\Sub");
@@ -110,6 +112,7 @@ namespace MergeRegisty.Tests
             using (var destination = Registry.CurrentUser.OpenSubKey(@"Software\" + product + @"To\Sub"))
             {
                 Assert.Equal("old", destination.GetValue("Kept"));
+                Assert.Equal("old", destination.GetValue(""));
                 Assert.Equal("new", destination.GetValue("Copied"));
             }
         }

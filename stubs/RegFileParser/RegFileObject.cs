@@ -1,4 +1,4 @@
-// Stand-in for the outside .reg file library: reads a .reg file into its keys and their values by name; RegParserDotNet does the parsing.
+// Stand-in for the outside .reg file library: reads a .reg file into its keys and their values by name ("@", the default value, is named ""); RegParserDotNet does the parsing.
 using RegParserDotNet;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace RegFileParser
                 }
                 if (entry.Type != RegistryValueType.REG_KEY)
                 {
-                    values[entry.Property] = entry.Value;
+                    values[entry.Property == "@" ? "" : entry.Property] = entry.Value;
                 }
             }
         }
