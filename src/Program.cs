@@ -17,10 +17,12 @@ namespace MergeRegisty
                 Environment.Exit(-1);
             }
 
-            var src = RegistryHelper.GetRegFromStr(opt.SourceRegistry);
-            var dst = RegistryHelper.GetRegFromStr(opt.DestinationRegistry);
-            src.CopyTo(dst);
-            RegistryHelper.TryToResetSecurity(dst.Name);
+            using (var src = RegistryHelper.GetRegFromStr(opt.SourceRegistry, false) ?? throw new ArgumentException("Source key not found:" + opt.SourceRegistry))
+            using (var dst = RegistryHelper.GetRegFromStr(opt.DestinationRegistry))
+            {
+                src.CopyTo(dst);
+                RegistryHelper.TryToResetSecurity(dst.Name);
+            }
         }
     }
 }

@@ -14,7 +14,7 @@ namespace MergeRegisty
 
         private static RegFileObject excludedRegfile = new RegFileObject("excludedOvverideRegs.reg");
 
-        public static RegistryKey GetRegFromStr(string registryKeyText)
+        public static RegistryKey GetRegFromStr(string registryKeyText, bool create = true)
         {
             if (string.IsNullOrEmpty(registryKeyText))
                 throw new ArgumentException("registryKeyText is null or emtry");
@@ -47,16 +47,24 @@ namespace MergeRegisty
                 throw new Exception("Unknow key:" + registryKeyText);
             }
 
-            return RecreateKeyStructure(src, splits);
+            return RecreateKeyStructure(src, splits, create);
         }
 
-        private static RegistryKey RecreateKeyStructure(RegistryKey registryKey, IEnumerable<string> sources)
+        private static RegistryKey RecreateKeyStructure(RegistryKey registryKey, IEnumerable<string> sources, bool create)
         {
             var result = registryKey;
             foreach (var source in sources.Skip(1).Where(source => !source.Equals(Wow6432Node, StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (result != null)
-                    result = result.CreateSubKey(source);
+                {
+                    var parent = result;
+                    if (create)
+                        result = result.CreateSubKey(source);
+                    else
+                        result = result.OpenSubKey(source);
+                    if (parent != registryKey)
+                        parent.Dispose();
+                }
                 else break;
             }
 
@@ -79,9 +87,9 @@ namespace MergeRegisty
             }
             foreach (var subkeyName in sourceKey.GetSubKeyNames())
             {
-                using (var sourceSubkey = sourceKey.OpenSubKey(subkeyName, true))
+                using (var sourceSubkey = sourceKey.OpenSubKey(subkeyName))
+                using (var destSubkey = destinationKey.CreateSubKey(subkeyName))
                 {
-                    var destSubkey = destinationKey.CreateSubKey(subkeyName);
                     sourceSubkey.CopyTo(destSubkey);
                 }
             }
@@ -90,7 +98,7 @@ namespace MergeRegisty
         public static bool NeedToOverwrite(RegistryKey sourceKey, string name)
         {
             var rawNames = sourceKey.Name.Split('\\');
-            var dstkeyName = sourceKey.Name.Contains(Wow6432Node) ? rawNames[0] + '\\' + rawNames[1] + '\\' + "Dorlebex" : sourceKey.Name.Replace(rawNames[2], "Dorlebex");
+            var dstkeyName = sourceKey.Name.Contains(Wow6432Node) ? rawNames[0] + '\\' + rawNames[1] + '\\' + "Dorlebex" : string.Join("\\", rawNames.Select((rawName, i) => i == 2 ? "Dorlebex" : rawName));
             var result = excludedRegfile.RegValues
                                         .Where(pair => string.Equals(dstkeyName, pair.Key, StringComparison.CurrentCultureIgnoreCase))
                                         .Select(pair => pair.Value)
