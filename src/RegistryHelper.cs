@@ -71,7 +71,7 @@ namespace MergeRegisty
             return result;
         }
 
-        #region CPoy
+        #region Copy
         public static void CopyTo(this RegistryKey sourceKey, RegistryKey destinationKey)
         {
             Console.WriteLine("Copy values:source {0} target {1}", sourceKey, destinationKey);
