@@ -115,11 +115,11 @@ namespace MergeRegisty
                 var ntAccount = sid.Translate(typeof(NTAccount)) as NTAccount;
                 using (var regKey = GetRegFromStr(key))
                 {
-                    var stupidAcl = regKey.GetAccessControl();
-                    var s = new RegistryAccessRule(ntAccount.ToString(), RegistryRights.FullControl,
+                    var acl = regKey.GetAccessControl();
+                    var rule = new RegistryAccessRule(ntAccount.ToString(), RegistryRights.FullControl,
                         InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow);
-                    stupidAcl.AddAccessRule(s);
-                    regKey.SetAccessControl(stupidAcl);
+                    acl.AddAccessRule(rule);
+                    regKey.SetAccessControl(acl);
                 }
             }
             catch (Exception e)
