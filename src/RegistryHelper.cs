@@ -20,48 +20,48 @@ namespace MergeRegisty
                 throw new ArgumentException("registryKeyText is null or emtry");
 
             var splits = registryKeyText.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
-            RegistryKey src;
+            RegistryKey hive;
 
             if (splits[0].Equals("HKEY_LOCAL_MACHINE", StringComparison.CurrentCultureIgnoreCase))
             {
-                src = Registry.LocalMachine;
+                hive = Registry.LocalMachine;
             }
             else if (splits[0].Equals("HKEY_CLASSES_ROOT", StringComparison.CurrentCultureIgnoreCase))
             {
-                src = Registry.ClassesRoot;
+                hive = Registry.ClassesRoot;
             }
             else if (splits[0].Equals("HKEY_CURRENT_USER", StringComparison.CurrentCultureIgnoreCase))
             {
-                src = Registry.CurrentUser;
+                hive = Registry.CurrentUser;
             }
             else if (splits[0].Equals("HKEY_USERS", StringComparison.CurrentCultureIgnoreCase))
             {
-                src = Registry.Users;
+                hive = Registry.Users;
             }
             else if (splits[0].Equals("HKEY_CURRENT_CONFIG", StringComparison.CurrentCultureIgnoreCase))
             {
-                src = Registry.CurrentConfig;
+                hive = Registry.CurrentConfig;
             }
             else
             {
                 throw new Exception("Unknow key:" + registryKeyText);
             }
 
-            return RecreateKeyStructure(src, splits, create);
+            return RecreateKeyStructure(hive, splits, create);
         }
 
-        private static RegistryKey RecreateKeyStructure(RegistryKey registryKey, IEnumerable<string> sources, bool create)
+        private static RegistryKey RecreateKeyStructure(RegistryKey registryKey, IEnumerable<string> keyNames, bool create)
         {
             var result = registryKey;
-            foreach (var source in sources.Skip(1).Where(source => !source.Equals(Wow6432Node, StringComparison.CurrentCultureIgnoreCase)))
+            foreach (var keyName in keyNames.Skip(1).Where(keyName => !keyName.Equals(Wow6432Node, StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (result != null)
                 {
                     var parent = result;
                     if (create)
-                        result = result.CreateSubKey(source);
+                        result = result.CreateSubKey(keyName);
                     else
-                        result = result.OpenSubKey(source);
+                        result = result.OpenSubKey(keyName);
                     if (parent != registryKey)
                         parent.Dispose();
                 }
